@@ -59,7 +59,7 @@ namespace TrueBullet
 			
 			// The radial force must balance centrifugal force
 			
-			Vector3 radialForce = (((speed * speed)/Mathf.Abs (radius)) + Mathf.Abs (radius) - r.magnitude) * r.normalized;
+			Vector3 radialForce = ((-(speed * speed)/Mathf.Abs (radius)) + Mathf.Abs (radius) - r.magnitude) * r.normalized;
 			
 			Vector3 relativePos = transform.position - transform.position.y * Vector3.up; // Where to put the forces (We substract the height of the object itself so that it moves on a flat plane regardless of the origin's height)
 			
