@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -134,6 +135,7 @@ namespace UnityEngine
 					return t;
 			return null;
 		}
+		public T[] GetComponents<T> () where T : class { return components.OfType<T> ().ToArray (); }
 		public T GetComponentInChildren<T> () where T : class
 		{
 			T[] all = GetComponentsInChildren<T> ();
@@ -211,6 +213,7 @@ namespace UnityEngine
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 
 		public T GetComponent<T> () where T : class { return go.GetComponent<T> (); }
+		public T[] GetComponents<T> () where T : class { return go.GetComponents<T> (); }
 		public T GetComponentInChildren<T> () where T : class { return go.GetComponentInChildren<T> (); }
 		public T[] GetComponentsInChildren<T> () where T : class { return go.GetComponentsInChildren<T> (); }
 		public void SendMessage (string methodName, object value, SendMessageOptions options) { go.SendMessage (methodName, value, options); }
