@@ -156,14 +156,15 @@ namespace TrueBullet
 					BulletScript [bulletsCounter].aimRight_Hat = Vector3.Cross(transform.forward, Environment_True.gravity_Hat_s);
 					BulletScript [bulletsCounter].aimUp_Hat = Vector3.Cross(transform.forward, BulletScript [bulletsCounter].aimRight_Hat);
 					BulletScript [bulletsCounter].aimForward_Hat = transform.forward;
-					Vector3 inGameRight_Hat = Vector3.Cross(transform.forward, Environment_True.gravity_s);
-					// Normalized because the cross product uses unnormalized gravity_s.
+					Vector3 inGameRight_Hat = Vector3.Cross(transform.forward, Environment_True.gravity_s).normalized;
+					// Both normalized because the cross products use unnormalized gravity_s.
 					Vector3 inGameUp_Hat = Vector3.Cross(transform.forward, inGameRight_Hat).normalized;
 					// upAim and rightAim offset the forward direction by small fractions, range 0
 					// to 0.01.
 					bullets[bulletsCounter].rotation = Quaternion.LookRotation (transform.forward
 					                                                            + inGameUp_Hat * upAim +
 					                                                            +inGameRight_Hat * rightAim, inGameUp_Hat);
+					bullets[bulletsCounter].position = transform.position;
 
 				} 
 				else
