@@ -75,7 +75,6 @@ namespace UnityEngine
 		bool active = true;
 		public string tag = "Untagged";
 
-		public GameObject () : this ("New Game Object") { }
 		public GameObject (string name, params Type[] components)
 		{
 			this.name = name;
