@@ -8,6 +8,9 @@ namespace Tests
 	/// <summary>The rules and branches that the jobs rest on.</summary>
 	public class RuleTests
 	{
+		/// <summary>The default bullet's drag per metre: Cd 0.3, pi d d / 8 over its mass, air of 1.204 kg/m3.</summary>
+		const float k = 0.3f * Mathf.PI * 0.009f * 0.009f / 8 / 0.009f * 1.204f;
+
 		[Fact]
 		public void GravityDropDragAndAirDensityFollowTheirEquations ()
 		{
@@ -21,7 +24,6 @@ namespace Tests
 
 			// Drag alone: dv/dt = -k v v, so the path is ln(1 + k v0 t) / k.
 			play.Run ("set Gun Gun_True noGravityDrop true", "slider Cd 0.3", "", "Fire1", "*25");
-			float k = 0.3f * Mathf.PI * 0.009f * 0.009f / 8 / 0.009f * 1.204f;
 			float path = 0.5f + (float)Math.Log (1 + k * 64 * 0.5f) / k;
 			Assert.Equal (1.4f, gun.bullets [14].position.y, 3);
 			Assert.Equal (path, gun.bullets [14].position.z, 1);
@@ -69,7 +71,6 @@ namespace Tests
 			UnityEngine.Object.Destroy (play.Get<VelocityDependentCd_True> ("Gun"));
 			play.ShootPlate ();
 			GUI_True gui = play.Get<GUI_True> ("Main Camera");
-			float k = 0.3f * Mathf.PI * 0.009f * 0.009f / 8 / 0.009f * 1.204f;
 			Assert.InRange (gui.Velocity, 900 * Math.Exp (-k * gui.distance) - 6, 900 * Math.Exp (-k * gui.distance) + 6);
 			Assert.True (gui.Velocity > curve + 5);
 		}
