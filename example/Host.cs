@@ -173,9 +173,22 @@ namespace Example
 		void Show (Transform t, string indent)
 		{
 			Console.WriteLine (indent + t.name + (t.gameObject.activeSelf ? "" : " (inactive)") + " at " + t.position + " forward " + t.forward + " scale " + t.lossyScale
-				+ ": " + string.Join (", ", t.GetComponents<Component> ().Select (c => c.GetType ().Name)));
+				+ ": " + string.Join (", ", t.GetComponents<Component> ().Select (c => c.GetType ().Name)) + Shown (t));
 			for (int i = 0; i < t.childCount; i++)
 				Show (t.GetChild (i), indent + "  ");
+		}
+
+		/// <summary>What the screen shows of the object: its label's text, its slider's value, its renderer.</summary>
+		static string Shown (Transform t)
+		{
+			string shown = "";
+			if (t.GetComponent<Text> () is Text text)
+				shown += "; text \"" + text.text + "\"";
+			if (t.GetComponent<Slider> () is Slider slider)
+				shown += "; value " + F (slider.value);
+			if (t.GetComponent<Renderer> () is Renderer renderer)
+				shown += "; " + (renderer.enabled ? "enabled" : "disabled") + (renderer.sharedMaterial ? ", _Color " + renderer.sharedMaterial.GetColor ("_Color") : "");
+			return shown;
 		}
 
 		void SetField (string objectName, string componentName, string field, string value)
