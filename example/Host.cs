@@ -210,7 +210,8 @@ namespace Example
 		static string F (float f) { return f.ToString ("F2", CultureInfo.InvariantCulture); }
 		static float Number (string text) { return float.Parse (text, CultureInfo.InvariantCulture); }
 
-		static FieldInfo Field (Type type, string name)
+		/// <summary>A field of the type or of a base type, public or private.</summary>
+		public static FieldInfo Field (Type type, string name)
 		{
 			for (; type != null; type = type.BaseType)
 				if (type.GetField (name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is FieldInfo field)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -40,13 +39,7 @@ namespace Tests
 		public T Get<T> (string name) where T : class { return host.Find (name).GetComponent<T> (); }
 
 		/// <summary>A field as the inspector sees it, private ones too.</summary>
-		public static object Field (object target, string name)
-		{
-			for (Type type = target.GetType (); type != null; type = type.BaseType)
-				if (type.GetField (name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) is FieldInfo field)
-					return field.GetValue (target);
-			throw new ArgumentException (name);
-		}
+		public static object Field (object target, string name) { return Host.Field (target.GetType (), name).GetValue (target); }
 
 		public static void Near (Vector3 expected, Vector3 actual, float tolerance = 0.01f)
 		{
