@@ -283,7 +283,7 @@ namespace Tests
 			new Play ();
 			string output = Play.Output (() => {
 				new GameObject ("Bare", typeof(Crosshair_True), typeof(WindIndicator_True), typeof(HitPlaneDistributor_True));
-				new GameObject ("Loose", typeof(CircularMotion_True)).GetComponent<CircularMotion_True> ();
+				new GameObject ("Loose", typeof(CircularMotion_True));
 			});
 			Assert.Contains ("Bare has no camera component", output);
 			Assert.Contains ("Assign a gunCrosshair texture", output);
