@@ -74,13 +74,14 @@ namespace UnityEngine
 		public Vector3 point, normal;
 		public Collider collider;
 
-		public Transform transform { get { return collider ? collider.transform : null; } }
+		/// <summary>The hit rigidbody's transform, else the collider's.</summary>
+		public Transform transform { get { return rigidbody ? rigidbody.transform : collider ? collider.transform : null; } }
 		/// <summary>On the collider's object or an ancestor.</summary>
 		public Rigidbody rigidbody
 		{
 			get
 			{
-				for (Transform t = transform; t; t = t.parent)
+				for (Transform t = collider ? collider.transform : null; t; t = t.parent)
 					if (t.GetComponent<Rigidbody> () is Rigidbody body)
 						return body;
 				return null;
