@@ -427,11 +427,12 @@ namespace TrueBullet
 							velocity_Hat = velocity.normalized;
 
 							transform.position = bulletHit.point;
+							// The flown path now ends where the rest of this step leaves the bullet.
+							toBullet = transform.position + displacement - birthPosition;
 							// The start point is pushed out by 1 cm so the cast does not hit the
 							// same surface again.
 							if (!Physics.Linecast (bulletHit.point + velocity_Hat * 0.01f, transform.position + displacement + velocity_Hat * 0.001f, out bulletHit)) {
 								transform.position += displacement;
-								toBullet = transform.position - birthPosition;
 								noMoreImpacts = true;
 							}
 						} else {

@@ -93,6 +93,15 @@ namespace Tests
 			play.ShootPlate ();
 			Assert.Equal ("Ground", play.Get<GUI_True> ("Main Camera").hitTransform);
 			Assert.True (play.Get<GUI_True> ("Main Camera").distance > 250);
+
+			// A trigger crossed on the way back from a ricochet leaves the bullet on the bounced path.
+			play = new Play ();
+			GameObject veil = new GameObject ("Veil", typeof(BoxCollider));
+			veil.GetComponent<BoxCollider> ().isTrigger = true;
+			veil.transform.position = new Vector3 (0.2f, 1.4f, 199.5f);
+			veil.transform.localScale = new Vector3 (3, 3, 0.2f);
+			play.ShootPlate ();
+			Assert.True (play.Get<Gun_True> ("Gun").bullets [15].position.z < 199.9f);
 		}
 
 		[Fact]
