@@ -329,7 +329,7 @@ namespace TrueBullet
 					// optional.
 					bulletHit.transform.SendMessage ("ReceiveBulletHit", new BulletInfo_True (velocity, bulletMass, bulletHit), SendMessageOptions.DontRequireReceiver);
 
-					if (!bulletHit.transform.GetComponent<Collider> ().isTrigger) {
+					if (!bulletHit.collider.isTrigger) {
 
 						// Ricochet
 						Vector3 ricochetVector;

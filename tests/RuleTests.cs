@@ -152,6 +152,15 @@ namespace Tests
 					Assert.Equal (2 * push, body.velocity.z, 3);
 				push = body.velocity.z;
 			}
+
+			// A plate held by a body on its parent: the body takes the push.
+			Play held = new Play ();
+			Transform plate = held.host.Find ("Plate").transform;
+			GameObject holder = new GameObject ("Holder", typeof(Rigidbody));
+			holder.transform.position = plate.position;
+			plate.parent = holder.transform;
+			held.ShootPlate ();
+			Assert.True (holder.GetComponent<Rigidbody> ().velocity.z > 0);
 		}
 
 		[Fact]
