@@ -179,7 +179,8 @@ namespace TrueBullet
 			spinDriftVelocity = Vector3.zero;
 			lastSpinDriftVelocity = Vector3.zero;
 			if (spinDriftScript && useSpinDrift) {
-				Iz = bulletMass * d * d * 0.5f;
+				// A solid cylinder: m*r*r/2 with the radius d/2.
+				Iz = bulletMass * d * d * 0.125f;
 				// Spin rate from the twist: one turn per riflePitch_in_calibers*d metres of
 				// travel, so w = v/(pitch*d)*2*pi.
 				w_Bullet = bulletSpeed / spinDriftScript.riflePitch_in_calibers / d * 2f * Mathf.PI;

@@ -45,6 +45,9 @@ namespace Tests
 			// Northern hemisphere, shooting north: to the right by about omega sin(latitude) x t.
 			Assert.InRange (gui.coriolisRight, 0.0028f, 0.0036f);
 			Assert.True (gui.spinDriftRight > 0);
+			// The spin's angular momentum: a solid cylinder of the bullet's mass and radius at the twist's rate.
+			float spin = 900 / (30 * 0.009f) * 2 * Mathf.PI;
+			Assert.Equal (0.009f * 0.0045f * 0.0045f / 2 * spin, (float)Play.Field (play.Get<Gun_True> ("Gun").bullets [15].GetComponent<Bullet_True> (), "Lz"), 6);
 
 			play = new Play ();
 			play.Run ("", "slider WindEast -20", "slider Latitude -60");
