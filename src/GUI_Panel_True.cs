@@ -92,10 +92,10 @@ namespace TrueBullet
 		    }
 		}
 		public void BulletSpeed_Changed (float newValue) {	// Muzzle velocity
-			// The check reads the current speed, not the new value. Once the speed reaches the
-			// square of the slider maximum (for example 40 squared is 1600), later changes are
-			// ignored.
-			if (gunScript && gunScript.bulletSpeed < Mathf.Pow(sliders[3].maxValue, 2)){
+			// The check reads the current speed, not the new value. A speed set above the square
+			// of the slider maximum (for example 40 squared is 1600) is kept, and slider changes
+			// are ignored.
+			if (gunScript && gunScript.bulletSpeed <= Mathf.Pow(sliders[3].maxValue, 2)){
 				gunScript.bulletSpeed = newValue * newValue;
 		    }
 		}

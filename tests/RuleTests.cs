@@ -276,8 +276,11 @@ namespace Tests
 			Assert.Equal (0.7f, gun.ricochetSoundVolume);
 			Assert.Equal (1600, gun.bulletSpeed);
 			play.Run ("slider BulletSpeed 10", "button Autofire");
-			Assert.Equal (1600, gun.bulletSpeed);
+			Assert.Equal (100, gun.bulletSpeed);
 			Assert.False (gun.automaticGun);
+			// A speed above the slider's range is kept.
+			play.Run ("set Gun Gun_True bulletSpeed 2000", "slider BulletSpeed 20");
+			Assert.Equal (2000, gun.bulletSpeed);
 
 			play = new Play ();
 			play.Get<GUI_Panel_True> ("Panel").Gun = null;
