@@ -12,7 +12,7 @@ namespace TrueBullet
 		[Range(0,0.01f)]
 		public float upAim, rightAim;
 		/// <summary>
-		/// Must be at least 1: the pool, the arrays and the counter reset are all sized from it.
+		/// Must be at least 1: the pool and the arrays are sized from it, the counter reset from the pool.
 		/// </summary>
 		public int bulletClipSize=16;
 		public float bulletSpeed=64, bulletMass = 0.009f, bulletDiameter = 0.009f, bulletLifeTime = 16;
@@ -89,12 +89,12 @@ namespace TrueBullet
 			if(reload)
 			{
 				// R refills at once, even in the middle of a clip.
-				bulletsCounter = bulletClipSize - 1;
+				bulletsCounter = bullets.Length - 1;
 			}
 			else if (bulletsCounter == -1) 
 			{
 				if (autoReload)
-					bulletsCounter = bulletClipSize - 1;
+					bulletsCounter = bullets.Length - 1;
 				else
 					fire = false;
 			}
@@ -153,7 +153,7 @@ namespace TrueBullet
 				{
 					// Aim axes follow world gravity instead of the gun's own roll, so a tilted gun
 					// still drifts in world directions.
-					BulletScript [bulletsCounter].aimRight_Hat = Vector3.Cross(transform.forward, Environment_True.gravity_Hat_s);
+					BulletScript [bulletsCounter].aimRight_Hat = Vector3.Cross(transform.forward, Environment_True.gravity_Hat_s).normalized;
 					BulletScript [bulletsCounter].aimUp_Hat = Vector3.Cross(transform.forward, BulletScript [bulletsCounter].aimRight_Hat);
 					BulletScript [bulletsCounter].aimForward_Hat = transform.forward;
 					Vector3 inGameRight_Hat = Vector3.Cross(transform.forward, Environment_True.gravity_s).normalized;
