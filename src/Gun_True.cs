@@ -63,7 +63,7 @@ namespace TrueBullet
 		{
 			// Fire1 down always fires; holding it fires again only in automatic mode and once
 			// fireCycleTime has passed since the last shot.
-			bool fire = false;;
+			bool fire = false;
 			if (!inhibitFire)
 			{
 				if(Input.GetButtonDown("Fire1") || automaticGun && Input.GetButton("Fire1") 
@@ -210,10 +210,8 @@ namespace TrueBullet
 			}
 			if (GetComponent<Camera>()) 
 			{
-				Transform mainCameratransform;
 				Transform thisTransform = GetComponent<Camera>().transform;
-				// mainCameratransform is always set here; only the tag check decides the warning.
-				if ((mainCameratransform = thisTransform) && !thisTransform.tag.Equals("MainCamera"))
+				if (!thisTransform.tag.Equals("MainCamera"))
 				{
 					Debug.LogWarning("Tag " + thisTransform.name + " \"MainCamera\"\n");
 				}			
@@ -289,12 +287,12 @@ namespace TrueBullet
 				}
 				if (trailRendererPrefab) 
 				{
-					Transform TrailRenderer = Instantiate (trailRendererPrefab).GetComponent<Transform> ();
-					TrailRenderer.parent = bullets [i];
-					TrailRenderer.localPosition = new Vector3 (0, 0, 0);
-					TrailRenderer.rotation = transform.rotation;
-					TrailRenderer.gameObject.SetActive (true);
-					BulletScript [i].trailRenderer = TrailRenderer.GetComponentInChildren<TrailRenderer> ();
+					Transform trailTransform = Instantiate (trailRendererPrefab);
+					trailTransform.parent = bullets [i];
+					trailTransform.localPosition = new Vector3 (0, 0, 0);
+					trailTransform.rotation = transform.rotation;
+					trailTransform.gameObject.SetActive (true);
+					BulletScript [i].trailRenderer = trailTransform.GetComponentInChildren<TrailRenderer> ();
 				} 
 				else
 					BulletScript [i].trailRendererTime = 2 * Time.fixedDeltaTime;				
