@@ -108,7 +108,7 @@ namespace TrueBullet
 		void Start () // For initial values
 		{
 			if (ricochetAudioPrefab) {
-				ricochetAudio = (Transform)Instantiate (ricochetAudioPrefab);
+				ricochetAudio = Instantiate (ricochetAudioPrefab);
 				ricochetAudio.parent = transform;
 				ricochetAudio.localPosition = Vector3.zero;
 				if (!(audioSource = ricochetAudio.GetComponent<AudioSource> ())) {

@@ -47,7 +47,7 @@ namespace TrueBullet
 			sliders [6].value = Mathf.Sqrt (gunScript. bulletMass);
 			sliders [7].value = Environment_True.latitude_s;
 			// The bounce count is shown as a float. Ricochets_Changed truncates it back to an int.
-			sliders [8].value = (float)gunScript.ricochetMaxBounces;
+			sliders [8].value = gunScript.ricochetMaxBounces;
 			sliders [9].value = gunScript.ricochetSoundVolume;
 		}
 		

@@ -31,8 +31,7 @@ namespace TrueBullet
 				cursorInHandle = true;
 				// The hover readout shows the squared value. For example, a slider value of 3
 				// reads as 9.
-				float tempFloat = slider.value * slider.value;  
-				text.text = tempFloat.ToString ();
+				text.text = (slider.value * slider.value).ToString ();
 			}else if (cursorInHandle){
 				cursorInHandle = false;
 				text.text = startText;

@@ -21,7 +21,7 @@ namespace TrueBullet
 			// One plane is created per child that existed before the loop. The limit is cached
 			// because each clone is added as a new child.
 			for (int i = 0, limit = transform.childCount; i < limit; i ++) { // Instantiate the appropriate number of planes and assign them the the correct hit box to follow
-				Transform clone = Instantiate (hitPlanrPrefab, Vector3.zero, Quaternion.identity) as Transform;
+				Transform clone = Instantiate (hitPlanrPrefab, Vector3.zero, Quaternion.identity);
 				// The clone becomes a child, so child indices below are still the original
 				// children.
 				clone.parent = transform;

@@ -24,7 +24,7 @@ namespace TrueBullet
 			} 
 			else if (showWind)
 			{
-				windArrow = (Transform)Instantiate (windArrowPrefab);
+				windArrow = Instantiate (windArrowPrefab);
 				windArrow.parent = transform;
 				// Divided by the lossy scale so the offset is in world units.
 				windArrow.localPosition = new Vector3 (windArrowPosition.x/transform.lossyScale.x, windArrowPosition.y/transform.lossyScale.y, windArrowPosition.z/transform.lossyScale.z);
@@ -35,7 +35,7 @@ namespace TrueBullet
 			} 
 			else if (showNorth && northArrowPrefab) 
 			{
-				northArrow = (Transform)Instantiate (northArrowPrefab);
+				northArrow = Instantiate (northArrowPrefab);
 				northArrow.parent = transform;
 				northArrow.localPosition = new Vector3 (northArrowPosition.x / transform.lossyScale.x, northArrowPosition.y / transform.lossyScale.y, northArrowPosition.z / transform.lossyScale.z);
 				northArrow.localScale = lossyScale * northArrowScale;
