@@ -64,7 +64,7 @@ namespace TrueBullet
 		[HideInInspector]
 		public bool repoolWarning;
 		private int ricochetBounces;
-		private int ricochetCounter;
+		private int ricochetSoundIndex;
 
 		public bool useFixedAirdensity;
 		private float kelvin;
@@ -399,12 +399,12 @@ namespace TrueBullet
 
 						// Audio on ricochet
 						if (ricochetBounces++ < ricochetMaxBounces && ricochetFactor > 0f) {
-							ricochetCounter = Random.Range(0, ricochetSounds.Length);
+							ricochetSoundIndex = Random.Range(0, ricochetSounds.Length);
 							// Only the first two bounces make a sound.
 							if (ricochetSoundVolume > 0f && ricochetBounces <= 2 && ricochetSounds.Length > 0) {
 								if (ricochetAudio) {
 									if (!audioSource.clip) {
-										audioSource.PlayOneShot (ricochetSounds [ricochetCounter], ricochetSoundVolume);
+										audioSource.PlayOneShot (ricochetSounds [ricochetSoundIndex], ricochetSoundVolume);
 									} else {
 										audioSource.Play ();
 									}
@@ -415,7 +415,7 @@ namespace TrueBullet
 									// reaches zero at 600 m), with the energy kept after the
 									// bounce and with how head-on the hit is.
 									float combinedVolume = ricochetSoundVolume * (3f - (bulletHit.point - birthPosition).magnitude / 200f) * ricochetScale / velocity.magnitude * ricochetScale / bulletSpeed * Vector3.Dot (-velocity_Hat, bulletHit.normal);
-									audioSource.PlayOneShot (ricochetSounds [ricochetCounter], combinedVolume);
+									audioSource.PlayOneShot (ricochetSounds [ricochetSoundIndex], combinedVolume);
 								}
 							}
 

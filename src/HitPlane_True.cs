@@ -22,7 +22,7 @@ namespace TrueBullet
 		Transform bulletMark; // Mark made by the bullet
 		Material bulletMarkMaterial; // The marks material (needed to change alpha to fade out)
 		Color bulletMarkColor; // Color of the mark (same as original, needed since fade out reduces the alpha iteratively
-		Vector3 size2;
+		Vector3 bulletMarkScale;
 		
 		float firingDistance; // Distance from where the shot was fired. The further away the shot was fired, the further back from the invisible plane the impact mark will be spawned to compensate for the change in perspective
 		float stdFieldOfView; // Field of view when the plane was awaken. To compensate on the impact mark size in relation to the plane's size (in case that the player changes the FOV)
@@ -55,7 +55,7 @@ namespace TrueBullet
 			bulletMarkMaterial = bulletMark.gameObject.GetComponent<Renderer>().material;
 			// The full-alpha colour is saved so each hit can reset the fade.
 			bulletMarkColor = bulletMarkMaterial.GetColor ("_Color");	// Needed for debuffing that we do false the change of alpha
-			size2 = bulletMark.localScale;
+			bulletMarkScale = bulletMark.localScale;
 			if (Camera.main){ // If we dont have a camera, deactivate the script
 				// The reciprocal is stored so that the FOV ratio in Update is a multiplication.
 				// For example, 60 then 30 gives 0.5.
@@ -90,7 +90,7 @@ namespace TrueBullet
 			
 			// Simple formaula to compensate for FOV (the plane itself has a negleecible width)
 			
-			bulletMark.localScale = size2 * firingDistance* camera.fieldOfView * stdFieldOfView;
+			bulletMark.localScale = bulletMarkScale * firingDistance* camera.fieldOfView * stdFieldOfView;
 			// Alpha is reduced by fadeSpeed per second. Material colours clamp, so the mark stays
 			// hidden once faded.
 			colorDebuff.a =  fadeSpeed * Time.deltaTime;

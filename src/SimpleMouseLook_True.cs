@@ -8,7 +8,7 @@ namespace TrueBullet
 	public class SimpleMouseLook_True : MonoBehaviour 
 	{
 		[SerializeField]Vector2 mouseSensitivity= new Vector2(1f,0.8f);
-		Vector2 mouseSensitivity2;
+		Vector2 currentMouseSensitivity;
 		[SerializeField]Vector2 rotationLimitsY = new Vector2(-80,80);
 		[SerializeField]Vector2 moveVelocity=new Vector2(10f,10f);
 		[SerializeField]float zoom=0.25f;
@@ -18,8 +18,8 @@ namespace TrueBullet
 		void Awake ()
 		{
 			headCamera = GetComponent<Camera>();
-			// mouseSensitivity2 is the working value; it is scaled down while zoomed.
-			mouseSensitivity2 = mouseSensitivity;
+			// currentMouseSensitivity is the working value; it is scaled down while zoomed.
+			currentMouseSensitivity = mouseSensitivity;
 		}
 		// Update is called once per frame
 		void Update () 
@@ -27,8 +27,8 @@ namespace TrueBullet
 			
 			if(mouseSensitivity!=Vector2.zero)
 			{
-				float mouseX = Input.GetAxisRaw("Mouse X") * mouseSensitivity2.x;
-				float verticalLook = Input.GetAxisRaw("Mouse Y") * mouseSensitivity2.y;
+				float mouseX = Input.GetAxisRaw("Mouse X") * currentMouseSensitivity.x;
+				float verticalLook = Input.GetAxisRaw("Mouse Y") * currentMouseSensitivity.y;
 				transform.Rotate(-verticalLook*Vector3.right);
 				// A zero vector turns the pitch limits off; yaw then flips sign when the camera is
 				// upside down, so left stays left.
@@ -76,13 +76,13 @@ namespace TrueBullet
 				// Zoom scales a fixed 60 degree field of view, e.g. 0.25 gives 15 degrees, and the
 				// release restores 60 instead of any earlier value.
 				headCamera.fieldOfView=60*zoom;
-				mouseSensitivity2=mouseSensitivity*mouseZoomSensRatio;
+				currentMouseSensitivity=mouseSensitivity*mouseZoomSensRatio;
 			}
 			
 			if(Input.GetButtonUp("Fire2"))
 			{
 				headCamera.fieldOfView=60;
-				mouseSensitivity2=mouseSensitivity;
+				currentMouseSensitivity=mouseSensitivity;
 			}		
 		}	
 	}	

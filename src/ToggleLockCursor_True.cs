@@ -7,12 +7,12 @@ namespace TrueBullet
 	/// </summary>
 	public class ToggleLockCursor_True : MonoBehaviour 
 	{
-		bool slomo, lockCursorn;
+		bool slomo, cursorLocked;
 		public float slomoOnKeyN=0.3f;
 		void Awake()
 		{
-			// lockCursorn starts false, so the cursor stays unlocked until L is pressed.
-			if (lockCursorn) 
+			// cursorLocked starts false, so the cursor stays unlocked until L is pressed.
+			if (cursorLocked) 
 			{
 				Cursor.lockState = CursorLockMode.Locked;
 				Cursor.visible = false;
@@ -37,19 +37,19 @@ namespace TrueBullet
 			}
 			if(Input.GetKeyDown(KeyCode.L))  // toggle L for cursor lock
 			{
-				if(!lockCursorn)
+				if(!cursorLocked)
 				{
 					Debug.Log("Cursor locked");
 					Cursor.lockState = CursorLockMode.Locked;
 					Cursor.visible = false;
-					lockCursorn=true;
+					cursorLocked=true;
 				}
 				else
 				{
 					Debug.Log("Cursor unlocked");
 					Cursor.lockState = CursorLockMode.None;
 					Cursor.visible = true;
-					lockCursorn=false;
+					cursorLocked=false;
 				}
 			}		
 		}	
