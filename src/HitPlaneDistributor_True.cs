@@ -2,8 +2,6 @@ using UnityEngine;
 
 namespace TrueBullet
 {
-	// Distribute the hit planes upon the target
-	
 	// Distribute the hit planes upon a target
 	
 	public class HitPlaneDistributor_True : MonoBehaviour {
