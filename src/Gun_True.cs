@@ -233,7 +233,7 @@ namespace TrueBullet
 				{
 					bullets [i] = Instantiate (bulletMeshPrefab);
 					bullets [i].parent = transform;
-					bullets [i].localPosition = new Vector3 (0, 0, 0);
+					bullets [i].localPosition = Vector3.zero;
 					bullets [i].rotation = transform.rotation;
 					// Pooled meshes start hidden until they are fired.
 					bullets[i].GetComponentInChildren<Renderer>().enabled=false;
@@ -243,7 +243,7 @@ namespace TrueBullet
 					// Without a mesh prefab the bullet is an empty object, still simulated.
 					bullets [i] = new GameObject ("bullet" + i).transform;
 					bullets [i].parent = transform;
-					bullets [i].localPosition = new Vector3 (0, 0, 0);
+					bullets [i].localPosition = Vector3.zero;
 				}
 				BulletScript [i] = bullets [i].gameObject.AddComponent<Bullet_True> ();
 				BulletScript [i].parent = transform;
@@ -289,7 +289,7 @@ namespace TrueBullet
 				{
 					Transform trailTransform = Instantiate (trailRendererPrefab);
 					trailTransform.parent = bullets [i];
-					trailTransform.localPosition = new Vector3 (0, 0, 0);
+					trailTransform.localPosition = Vector3.zero;
 					trailTransform.rotation = transform.rotation;
 					trailTransform.gameObject.SetActive (true);
 					BulletScript [i].trailRenderer = trailTransform.GetComponentInChildren<TrailRenderer> ();
