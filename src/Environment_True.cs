@@ -53,7 +53,7 @@ namespace TrueBullet
 		[SerializeField]
 		private float barometricPressure = 101300f;
 
-		private int updateIntervall = 10;
+		private int updateInterval = 10;
 
 		private Vector3 lastGravity;
 		private Vector3 lastNorth;
@@ -112,9 +112,9 @@ namespace TrueBullet
 
 		void FixedUpdate()
 		{
-			// Runs every updateIntervall (10) physics steps; wind is recombined every step in case
+			// Runs every updateInterval (10) physics steps; wind is recombined every step in case
 			// a script writes the static components.
-			if (updateCounter++ % updateIntervall == 0) {
+			if (updateCounter++ % updateInterval == 0) {
 				hoursOfDay = Mathf.Max (hoursOfDay, 0.05f);
 				if (gravity == Vector3.zero) {
 					// A tiny upward vector stands in for zero gravity so normalized still gives a

@@ -25,7 +25,7 @@ namespace TrueBullet
 		Vector3 bulletMarkScale;
 		
 		float firingDistance; // Distance from where the shot was fired. The further away the shot was fired, the further back from the invisible plane the impact mark will be spawned to compensate for the change in perspective
-		float stdFieldOfView; // Field of view when the plane was awaken. To compensate on the impact mark size in relation to the plane's size (in case that the player changes the FOV)
+		float inverseStdFieldOfView; // Reciprocal of the field of view when the plane was awaken. To compensate on the impact mark size in relation to the plane's size (in case that the player changes the FOV)
 		
 		void Awake () {
 			
@@ -59,7 +59,7 @@ namespace TrueBullet
 			if (Camera.main){ // If we dont have a camera, deactivate the script
 				// The reciprocal is stored so that the FOV ratio in Update is a multiplication.
 				// For example, 60 then 30 gives 0.5.
-				stdFieldOfView = 1 / Camera.main.fieldOfView;
+				inverseStdFieldOfView = 1 / Camera.main.fieldOfView;
 			}else{
 				gameObject.SetActive (false);
 				return;
@@ -90,7 +90,7 @@ namespace TrueBullet
 			
 			// Simple formaula to compensate for FOV (the plane itself has a negleecible width)
 			
-			bulletMark.localScale = bulletMarkScale * firingDistance* camera.fieldOfView * stdFieldOfView;
+			bulletMark.localScale = bulletMarkScale * firingDistance* camera.fieldOfView * inverseStdFieldOfView;
 			// Alpha is reduced by fadeSpeed per second. Material colours clamp, so the mark stays
 			// hidden once faded.
 			colorDebuff.a =  fadeSpeed * Time.deltaTime;
